@@ -15,7 +15,7 @@ namespace PhidgetHealth
 	/// Shows the readings as bars from the picked date, forward or backward over a week, month or
 	/// year, along with the photos of the day under the mouse.
 	/// </summary>
-	public class HistoryPhotoForm : System.Windows.Forms.Form
+	public partial class HistoryPhotoForm : System.Windows.Forms.Form
 	{
 		//定数
 		private const string DEFAULT_PHOTO_EXTENTION = "(jpg|png|gif|bmp)$";
@@ -45,8 +45,8 @@ namespace PhidgetHealth
 		//アプリケーション内変数
 		private System.ComponentModel.Container components = null;
 
-		private string PHOTO_DIR     = Application.StartupPath +  "\\photo";
-		private string THUMBNAIL_DIR = Application.StartupPath +  "\\photo\\thumbnail";
+		private string PHOTO_DIR     = Path.Combine(Application.StartupPath, "photo");
+		private string THUMBNAIL_DIR = Path.Combine(Application.StartupPath, "photo", "thumbnail");
 		
 		private Hashtable visibleWeightHolder = null;
 		private Hashtable photoHolder         = null;
@@ -255,6 +255,8 @@ namespace PhidgetHealth
 
 		private void panelGraph_Paint(object sender, System.Windows.Forms.PaintEventArgs e)
 		{
+			// The panel may have been scaled to the font since the constructor took its Graphics.
+			this.graphics = this.panelGraph.CreateGraphics();
 			UpdateGraphics();
 		}
 
@@ -462,7 +464,7 @@ namespace PhidgetHealth
 					date = File.GetLastWriteTime(file);
 					if(bitmap != null)
 					{
-						string filePath = THUMBNAIL_DIR + "\\" + Path.GetFileNameWithoutExtension(file)+".jpg";
+						string filePath = Path.Combine(THUMBNAIL_DIR, Path.GetFileNameWithoutExtension(file)+".jpg");
 						bitmap.Save(filePath, ImageFormat.Jpeg);
 						// The thumbnail gets the original's write time, because that time becomes
 						// the photo's date key on later runs.

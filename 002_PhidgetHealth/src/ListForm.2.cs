@@ -10,7 +10,7 @@ namespace PhidgetHealth
     // ListForm
     //
     //========================================================================
-    public class ListForm:System.Windows.Forms.Form
+    public partial class ListForm:System.Windows.Forms.Form
     {
         #region Constant
 
@@ -151,6 +151,7 @@ namespace PhidgetHealth
             this.listViewHistory.Sorting = System.Windows.Forms.SortOrder.Ascending;
             this.listViewHistory.TabIndex = 11;
             this.listViewHistory.View = System.Windows.Forms.View.Details;
+            this.listViewHistory.KeyDown += new System.Windows.Forms.KeyEventHandler( this.listViewHistory_KeyDown );
             // 
             // columnHeaderDate
             // 
@@ -253,7 +254,20 @@ namespace PhidgetHealth
         //====================================================================
         private void buttonComment_Click( object sender, System.EventArgs e )
         {
+            double ave = 0.0f;
 
+            foreach( ListViewItem item in listViewHistory.Items )
+            {
+                ave += Double.Parse( item.SubItems[1].Text );
+            }
+
+            ave /= listViewHistory.Items.Count;
+
+            // BMI = 体重(kg) / 身長(m)の二乗
+            double bmi = ave / Math.Pow( user.height / 100, 2 );
+            string comment = ( bmi < 18.5 ) ? "低体重" : ( bmi < 25 ) ? "普通体重" : "肥満";
+
+            MessageBox.Show( "BMI = " + bmi.ToString() + " " + comment );
         }
         #endregion
 

@@ -614,8 +614,8 @@ namespace PhidgetHealth
 
                     // データ部への保存
                     DateTime datetime = DateTime.Now;
-                    // Add throws if the same timestamp already exists for this user.
-                    user.weightHolder.Add( datetime, weight );
+                    // Set also adds the date to the sorted weightDates.
+                    user.Set( datetime, weight );
                     PrintStatus( "登録: {0}, {1}", datetime, weight );
                     // This flag stops further readings from restarting the timer until
                     // ClearWeight.
@@ -1331,8 +1331,8 @@ namespace PhidgetHealth
             else
                 user = new User( id, "", 0, User.Sexes.Man );
 
-            // UserForm writes its fields back into this same User object in its own Dispose, even
-            // on Cancel.
+            // UserForm writes its fields back into this same User object on OK only.
+            string oldName = user.name;
             UserForm f = new UserForm( user );
             DialogResult r = f.ShowDialog( this );
 
@@ -1345,8 +1345,12 @@ namespace PhidgetHealth
                     userHolder.Add( id, user );
 
                 listViewId.SelectedItems[0].SubItems[1].Text = user.name.ToString();
-                // The name is added again on each OK, so editing a user twice leaves two entries.
-                comboBoxUser.Items.Add( user.name );
+                // The old name's entry is replaced, or the name added for a new user.
+                int index = comboBoxUser.Items.IndexOf( oldName );
+                if( index < 0 )
+                    comboBoxUser.Items.Add( user.name );
+                else
+                    comboBoxUser.Items[index] = user.name;
             }
             f.Dispose();
             buttonRegister.Enabled = false;
@@ -1835,9 +1839,9 @@ namespace PhidgetHealth
                         continue;
                     }
 
-                    // Lines with fewer than two fields are skipped; a duplicate date throws and
-                    // stops this user's load.
-                    user.weightHolder.Add( DateTime.Parse(units[0]), Double.Parse(units[1]) );
+                    // Lines with fewer than two fields are skipped; a duplicate date keeps the
+                    // later line.
+                    user.Set( DateTime.Parse(units[0]), Double.Parse(units[1]) );
                 }
             }
             catch( Exception e )

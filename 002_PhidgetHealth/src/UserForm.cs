@@ -40,7 +40,7 @@ namespace PhidgetHealth
 
             // 値を表示
             this.user = user;
-            // The controls are filled from the user given; Dispose copies them back.
+            // The controls are filled from the user given; OK copies them back.
             UpdateControls( false );
         }
 
@@ -50,11 +50,6 @@ namespace PhidgetHealth
 		//====================================================================
 		protected override void Dispose( bool disposing )
 		{
-			// The edits are copied into the shared user on every dispose, so Cancel still changes
-			// it.
-			user.name = textBoxName.Text;
-			user.height = (double)numericUpDownHeight.Value;
-			user.sex = ( radioButtonMan.Checked ) ? User.Sexes.Man : User.Sexes.Woman;
 			if( disposing )
 			{
 				if( components != null )
