@@ -24,9 +24,8 @@ namespace PhidgetHealth.Tests
                 Directory.CreateDirectory( Path.Combine( home.Dir, "photo" ) );
                 Photo( home, "red.jpg", Color.Red, ImageFormat.Jpeg, TODAY.AddDays( -2 ).AddHours( 9 ) );
                 Photo( home, "blue.png", Color.Blue, ImageFormat.Png, TODAY.AddDays( -2 ).AddHours( 19 ) );
-                using( MainForm form = new MainForm() )
+                using( MainForm form = Ui.Start() )
                 {
-                    form.Show();
                     Ui.OnDialog( () => Ui.Get<Button>( form, "buttonHistoryGraph" ).PerformClick(), graph =>
                     {
                         act( home, graph );
@@ -58,18 +57,12 @@ namespace PhidgetHealth.Tests
                 return screen.GetPixel( x, panel.Height - 5 );
         }
 
-        static void Wait( int ms )
-        {
-            DateTime end = DateTime.Now.AddMilliseconds( ms );
-            Ui.WaitFor( () => DateTime.Now > end );
-        }
-
         [Fact]
         public void BarsShowTheReadingsInRange()
         {
             Ui.Run( () => WithGraph( ( home, graph ) =>
             {
-                Wait( 300 );
+                Ui.Pump( 300 );
                 Assert.Equal( new int[] { 0, 2, 3 }, Days( graph ) );
                 Assert.Equal( Color.LightYellow.ToArgb(), Bar( graph, 0, false ).ToArgb() );
                 Assert.NotEqual( Color.LightGray.ToArgb(), Bar( graph, 2, false ).ToArgb() );
@@ -78,7 +71,7 @@ namespace PhidgetHealth.Tests
                 Ui.Get<DateTimePicker>( graph, "dateTimePickerStart" ).Value = TODAY.AddDays( -3 );
                 Ui.Get<ComboBox>( graph, "comboBoxRange" ).SelectedIndex = 1;
                 Ui.Get<Button>( graph, "buttonUpdate" ).PerformClick();
-                Wait( 300 );
+                Ui.Pump( 300 );
                 Assert.Equal( new int[] { 0, 1, 3 }, Days( graph ) );
                 Assert.Equal( Color.LightYellow.ToArgb(), Bar( graph, 0, true ).ToArgb() );
                 Assert.Equal( Color.LightGray.ToArgb(), Bar( graph, 2, true ).ToArgb() );
@@ -100,7 +93,7 @@ namespace PhidgetHealth.Tests
                 Panel panel = Ui.Get<Panel>( graph, "panelGraph" );
                 int dx = panel.Width / 7;
                 Ui.Call( panel, "OnMouseMove", new MouseEventArgs( MouseButtons.None, 0, 4 * dx + dx / 2, 100, 0 ) );
-                Wait( 300 );
+                Ui.Pump( 300 );
 
                 DateTime day = TODAY.AddDays( -2 );
                 Assert.Equal( string.Format( "{0}年{1}月{2}日", day.Year, day.Month, day.Day ), Ui.Get<Label>( graph, "labelCurrentDay" ).Text );

@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -13,7 +12,7 @@ namespace PhidgetHealth.Tests
         static readonly DateTime DAY = new DateTime( 2026, 12, 1, 8, 0, 0 );
 
         // Starts MainForm with taro (170 cm) and his readings, opens リスト and runs act on it.
-        static void WithList( double[] weights, Action<Home, MainForm, Form> act )
+        static void WithList( double[] weights, Action<Home, MainForm> act )
         {
             using( Home home = new Home( "1234\ttaro\t170\t0\n", "comboBoxUser\t1234\n" ) )
             {
@@ -21,11 +20,8 @@ namespace PhidgetHealth.Tests
                 for( int n = 0; n < weights.Length; n++ )
                     lines += DAY.AddDays( n ) + "\t" + weights[n] + "\n";
                 home.Data( "1234", lines );
-                using( MainForm form = new MainForm() )
-                {
-                    form.Show();
-                    act( home, form, null );
-                }
+                using( MainForm form = Ui.Start() )
+                    act( home, form );
             }
         }
 
@@ -44,11 +40,6 @@ namespace PhidgetHealth.Tests
             return Rows( list ).Items.Cast<ListViewItem>().Select( i => i.Text + "=" + i.SubItems[1].Text ).ToArray();
         }
 
-        static User Taro( MainForm form )
-        {
-            return (User)Ui.Get<Hashtable>( form, "userHolder" )["1234"];
-        }
-
         static string Message( Form list, string button )
         {
             string text = null;
@@ -59,7 +50,7 @@ namespace PhidgetHealth.Tests
         [Fact]
         public void ListsLoadedAndWeighedReadings()
         {
-            Ui.Run( () => WithList( new double[] { 64, 66 }, ( home, form, _ ) =>
+            Ui.Run( () => WithList( new double[] { 64, 66 }, ( home, form ) =>
             {
                 home.Send( "In,Weight,65" );
                 Ui.WaitFor( () => Ui.Get<bool>( form, "weightRegistered" ) );
@@ -78,7 +69,7 @@ namespace PhidgetHealth.Tests
         [Fact]
         public void DeleteKeyRemovesReadingsFromTheUser()
         {
-            Ui.Run( () => WithList( new double[] { 64, 66, 65.5 }, ( home, form, _ ) =>
+            Ui.Run( () => WithList( new double[] { 64, 66, 65.5 }, ( home, form ) =>
             {
                 home.Send( "In,Weight,65" );
                 Ui.WaitFor( () => Ui.Get<bool>( form, "weightRegistered" ) );
@@ -104,7 +95,7 @@ namespace PhidgetHealth.Tests
         [Fact]
         public void RemoveButtonTakesTheRowFromTheListOnly()
         {
-            Ui.Run( () => WithList( new double[] { 64, 66 }, ( home, form, _ ) =>
+            Ui.Run( () => WithList( new double[] { 64, 66 }, ( home, form ) =>
             {
                 Open( form, list =>
                 {
@@ -113,14 +104,14 @@ namespace PhidgetHealth.Tests
                     Assert.Equal( new string[] { DAY.AddDays( 1 ) + "=66" }, Texts( list ) );
                     list.Close();
                 } );
-                Assert.Equal( 2, Taro( form ).weightHolder.Count );
+                Assert.Equal( 2, Ui.UserOf( form, "1234" ).weightHolder.Count );
             } ) );
         }
 
         [Fact]
         public void ImportTakesFilesInPairs()
         {
-            Ui.Run( () => WithList( new double[] { 64 }, ( home, form, _ ) =>
+            Ui.Run( () => WithList( new double[] { 64 }, ( home, form ) =>
             {
                 string head = "a\nb\nc\nd\ne\nf\n";
                 string first = Path.Combine( home.Work, "first.csv" );
@@ -135,14 +126,14 @@ namespace PhidgetHealth.Tests
                     Assert.Equal( 2, Rows( list ).Items.Count );
                     list.Close();
                 } );
-                Assert.Single( Taro( form ).weightHolder );
+                Assert.Single( Ui.UserOf( form, "1234" ).weightHolder );
             } ) );
         }
 
         [Fact]
         public void AverageButtonsShowTheMean()
         {
-            Ui.Run( () => WithList( new double[] { 64, 66, 65.5, 64.5 }, ( home, form, _ ) =>
+            Ui.Run( () => WithList( new double[] { 64, 66, 65.5, 64.5 }, ( home, form ) =>
             {
                 Open( form, list =>
                 {
@@ -156,15 +147,15 @@ namespace PhidgetHealth.Tests
         [Fact]
         public void CommentShowsBmiAndJudgement()
         {
-            Ui.Run( () => WithList( new double[] { 64, 66 }, ( home, form, _ ) =>
+            Ui.Run( () => WithList( new double[] { 64, 66 }, ( home, form ) =>
             {
                 Open( form, list =>
                 {
                     Assert.StartsWith( "BMI = 22.49", Message( list, "buttonComment" ) );
                     Assert.EndsWith( " 普通体重", Message( list, "buttonComment" ) );
-                    Taro( form ).height = 190;
+                    Ui.UserOf( form, "1234" ).height = 190;
                     Assert.EndsWith( " 低体重", Message( list, "buttonComment" ) );
-                    Taro( form ).height = 150;
+                    Ui.UserOf( form, "1234" ).height = 150;
                     Assert.EndsWith( " 肥満", Message( list, "buttonComment" ) );
                     list.Close();
                 } );

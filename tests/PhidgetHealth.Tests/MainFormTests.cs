@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Linq;
 using System.Drawing;
 using System.IO;
@@ -12,21 +11,9 @@ namespace PhidgetHealth.Tests
     {
         const string TARO = "1234\ttaro\t170\t0\n";
 
-        static MainForm Start()
-        {
-            MainForm form = new MainForm();
-            form.Show();
-            return form;
-        }
-
         static T F<T>( object o, string name )
         {
             return Ui.Get<T>( o, name );
-        }
-
-        static User UserOf( MainForm form, string id )
-        {
-            return (User)F<Hashtable>( form, "userHolder" )[id];
         }
 
         [Fact]
@@ -37,11 +24,11 @@ namespace PhidgetHealth.Tests
                 using( Home home = new Home( TARO ) )
                 {
                     home.Data( "1234", new DateTime( 2026, 12, 1, 8, 0, 0 ) + "\t60.5\n" + new DateTime( 2026, 12, 2, 8, 0, 0 ) + "\t61\n" );
-                    using( MainForm form = Start() )
+                    using( MainForm form = Ui.Start() )
                     {
                         Assert.Equal( "1234", F<ListView>( form, "listViewId" ).Items[0].Text );
                         Assert.Equal( "taro", F<ComboBox>( form, "comboBoxUser" ).Items[0] );
-                        User user = UserOf( form, "1234" );
+                        User user = Ui.UserOf( form, "1234" );
                         Assert.Equal( 2, user.weightDates.Count );
                         Assert.Equal( 60.5, user.Get( new DateTime( 2026, 12, 1, 8, 0, 0 ) ) );
                         Assert.NotNull( form.Icon );
@@ -57,7 +44,7 @@ namespace PhidgetHealth.Tests
             Ui.Run( () =>
             {
                 using( Home home = new Home( TARO ) )
-                using( MainForm form = Start() )
+                using( MainForm form = Ui.Start() )
                 {
                     F<TabControl>( form, "tabControl" ).SelectedTab = F<TabPage>( form, "tabPageSetting" );
                     F<Button>( form, "buttonDisconnect" ).PerformClick();
@@ -78,7 +65,7 @@ namespace PhidgetHealth.Tests
             Ui.Run( () =>
             {
                 using( Home home = new Home( TARO ) )
-                using( MainForm form = Start() )
+                using( MainForm form = Ui.Start() )
                 {
                     TextBox id = F<TextBox>( form, "textBoxId" );
                     Button register = F<Button>( form, "buttonRegister" );
@@ -105,7 +92,7 @@ namespace PhidgetHealth.Tests
             Ui.Run( () =>
             {
                 using( Home home = new Home( TARO ) )
-                using( MainForm form = Start() )
+                using( MainForm form = Ui.Start() )
                 {
                     TextBox id = F<TextBox>( form, "textBoxId" );
                     id.Text = "5678";
@@ -127,7 +114,7 @@ namespace PhidgetHealth.Tests
             Ui.Run( () =>
             {
                 using( Home home = new Home( TARO ) )
-                using( MainForm form = Start() )
+                using( MainForm form = Ui.Start() )
                 {
                     Button register = F<Button>( form, "buttonRegister" );
                     home.Send( "In,RFID,5678" );
@@ -139,7 +126,7 @@ namespace PhidgetHealth.Tests
                     ListView ids = F<ListView>( form, "listViewId" );
                     Assert.Equal( 2, ids.Items.Count );
                     Assert.Equal( "5678", ids.Items[1].Text );
-                    Assert.Equal( "5678", UserOf( form, "5678" ).id );
+                    Assert.Equal( "5678", Ui.UserOf( form, "5678" ).id );
                     Assert.Equal( "Error: IDは既に登録済みです．", F<StatusBar>( form, "statusBar" ).Text );
                 }
             } );
@@ -159,7 +146,7 @@ namespace PhidgetHealth.Tests
             Ui.Run( () =>
             {
                 using( Home home = new Home( TARO ) )
-                using( MainForm form = Start() )
+                using( MainForm form = Ui.Start() )
                 {
                     for( int n = 0; n < 2; n++ )
                         EditProfile( form, f =>
@@ -183,7 +170,7 @@ namespace PhidgetHealth.Tests
             Ui.Run( () =>
             {
                 using( Home home = new Home( TARO ) )
-                using( MainForm form = Start() )
+                using( MainForm form = Ui.Start() )
                 {
                     EditProfile( form, f =>
                     {
@@ -192,7 +179,7 @@ namespace PhidgetHealth.Tests
                         F<Button>( f, "buttonCancel" ).PerformClick();
                     } );
 
-                    Assert.Equal( "taro", UserOf( form, "1234" ).name );
+                    Assert.Equal( "taro", Ui.UserOf( form, "1234" ).name );
                     Assert.Equal( TARO, home.Read( "users.txt" ) );
                     Assert.Equal( "taro", F<ListView>( form, "listViewId" ).Items[0].SubItems[1].Text );
                 }
@@ -205,7 +192,7 @@ namespace PhidgetHealth.Tests
             Ui.Run( () =>
             {
                 using( Home home = new Home( TARO + "5678\thanako\t150\t1\n" ) )
-                using( MainForm form = Start() )
+                using( MainForm form = Ui.Start() )
                 {
                     ListView ids = F<ListView>( form, "listViewId" );
                     F<TabControl>( form, "tabControl" ).SelectedTab = F<TabPage>( form, "tabPageId" );
@@ -226,7 +213,7 @@ namespace PhidgetHealth.Tests
             Ui.Run( () =>
             {
                 using( Home home = new Home( TARO + "5678\thanako\t150\t1\n" ) )
-                using( MainForm form = Start() )
+                using( MainForm form = Ui.Start() )
                 {
                     ComboBox users = F<ComboBox>( form, "comboBoxUser" );
                     users.SelectedIndex = users.Items.IndexOf( "hanako" );
@@ -243,7 +230,7 @@ namespace PhidgetHealth.Tests
             Ui.Run( () =>
             {
                 using( Home home = new Home( TARO, "comboBoxUser\t1234\n" ) )
-                using( MainForm form = Start() )
+                using( MainForm form = Ui.Start() )
                 {
                     NumericUpDown weight = F<NumericUpDown>( form, "numericUpDownWeight" );
                     home.Send( "In,Weight,60" );
@@ -252,7 +239,7 @@ namespace PhidgetHealth.Tests
                     Assert.Equal( 60m, weight.Value );
                     Assert.Equal( Color.LightYellow, F<TabPage>( form, "tabPageWeight" ).BackColor );
                     Assert.StartsWith( "登録: ", F<StatusBar>( form, "statusBar" ).Text );
-                    Assert.Single( UserOf( form, "1234" ).weightDates );
+                    Assert.Single( Ui.UserOf( form, "1234" ).weightDates );
 
                     home.Send( "In,Weight,0.5" );
                     Ui.WaitFor( () => !F<bool>( form, "weightRegistered" ) );
@@ -268,7 +255,7 @@ namespace PhidgetHealth.Tests
             Ui.Run( () =>
             {
                 using( Home home = new Home( TARO, "numericUpDownOffset\t-0.5\n" ) )
-                using( MainForm form = Start() )
+                using( MainForm form = Ui.Start() )
                 {
                     home.Send( "In,Weight,60.3" );
                     Ui.WaitFor( () => F<NumericUpDown>( form, "numericUpDownWeight" ).Value == 59.8m );
@@ -282,13 +269,12 @@ namespace PhidgetHealth.Tests
             Ui.Run( () =>
             {
                 using( Home home = new Home( TARO, "comboBoxUser\t1234\n" ) )
-                using( MainForm form = Start() )
+                using( MainForm form = Ui.Start() )
                 {
                     home.Send( "In,Weight,0.8" );
-                    DateTime end = DateTime.Now.AddSeconds( 1.5 );
-                    Ui.WaitFor( () => DateTime.Now > end );
+                    Ui.Pump( 1500 );
                     Assert.False( F<bool>( form, "weightRegistered" ) );
-                    Assert.Empty( UserOf( form, "1234" ).weightDates );
+                    Assert.Empty( Ui.UserOf( form, "1234" ).weightDates );
                 }
             } );
         }
@@ -299,13 +285,13 @@ namespace PhidgetHealth.Tests
             Ui.Run( () =>
             {
                 using( Home home = new Home( TARO, "comboBoxUser\t1234\n" ) )
-                using( MainForm form = Start() )
+                using( MainForm form = Ui.Start() )
                 {
                     home.Send( "In,Weight,60" );
                     home.Send( "In,Weight,65" );
                     home.Send( "In,Weight,65.5" );
                     Ui.WaitFor( () => F<bool>( form, "weightRegistered" ) );
-                    User user = UserOf( form, "1234" );
+                    User user = Ui.UserOf( form, "1234" );
                     Assert.Single( user.weightDates );
                     Assert.InRange( user.Get( (DateTime)user.weightDates[0] ), 65, 65.5 );
                 }
@@ -319,7 +305,7 @@ namespace PhidgetHealth.Tests
             {
                 using( Home home = new Home( TARO + "5678\thanako\t150\t1\n" ) )
                 {
-                    using( MainForm form = Start() )
+                    using( MainForm form = Ui.Start() )
                     {
                         F<NumericUpDown>( form, "numericUpDownWeightConfirmTime" ).Value = 4;
                         F<NumericUpDown>( form, "numericUpDownWeightConfirmError" ).Value = 2.5m;
@@ -328,7 +314,7 @@ namespace PhidgetHealth.Tests
                         ComboBox users = F<ComboBox>( form, "comboBoxUser" );
                         users.SelectedIndex = users.Items.IndexOf( "hanako" );
                     }
-                    using( MainForm form = Start() )
+                    using( MainForm form = Ui.Start() )
                     {
                         Assert.Equal( home.Port, (int)F<NumericUpDown>( form, "numericUpDownPort" ).Value );
                         Assert.Equal( "127.0.0.1", F<TextBox>( form, "textBoxIp" ).Text );
@@ -349,7 +335,7 @@ namespace PhidgetHealth.Tests
             Ui.Run( () =>
             {
                 using( Home home = new Home( TARO ) )
-                using( MainForm form = Start() )
+                using( MainForm form = Ui.Start() )
                 {
                     TextBox log = F<TextBox>( form, "textBoxMessage" );
                     home.Send( "In,RFID,1234" );
@@ -372,7 +358,7 @@ namespace PhidgetHealth.Tests
                 using( Home home = new Home( TARO ) )
                 {
                     home.Data( "1234", new DateTime( 2026, 12, 1, 8, 0, 0 ) + "\t60.5\n" );
-                    using( MainForm form = Start() )
+                    using( MainForm form = Ui.Start() )
                     {
                         home.Send( "In,RFID,5678" );
                         Ui.WaitFor( () => F<Button>( form, "buttonRegister" ).Enabled );

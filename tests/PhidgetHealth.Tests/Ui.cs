@@ -33,6 +33,26 @@ namespace PhidgetHealth.Tests
                 throw new Exception( error.Message, error );
         }
 
+        // Starts the program's main window as Main does.
+        public static MainForm Start()
+        {
+            MainForm form = new MainForm();
+            form.Show();
+            return form;
+        }
+
+        public static User UserOf( MainForm form, string id )
+        {
+            return (User)Get<Hashtable>( form, "userHolder" )[id];
+        }
+
+        // Pumps messages for the given time.
+        public static void Pump( int ms )
+        {
+            DateTime end = DateTime.Now.AddMilliseconds( ms );
+            WaitFor( () => DateTime.Now > end );
+        }
+
         // Pumps messages until the condition holds, or fails after the timeout.
         public static void WaitFor( Func<bool> condition, int seconds = 10 )
         {
