@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
@@ -66,11 +67,14 @@ namespace PhidgetHealth.Tests
         }
 
         // Calls act on the modal form that open shows, e.g. a dialog or a message box; a failure
-        // in act closes the form and is thrown when open returns.
-        public static void OnDialog( Action open, Action<Form> act )
+        // in act closes the form and is thrown when open returns. Fails when no form shows, or
+        // when forms are still open after the given time, and closes them.
+        public static void OnDialog( Action open, Action<Form> act, int seconds = 20 )
         {
             ArrayList before = new ArrayList( Application.OpenForms );
             Exception error = null;
+            bool acted = false;
+            DateTime end = DateTime.Now.AddSeconds( seconds );
             System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 100 };
             timer.Tick += ( s, e ) =>
             {
@@ -78,14 +82,32 @@ namespace PhidgetHealth.Tests
                     if( f.Modal && f.Visible && !before.Contains( f ) )
                     {
                         timer.Stop();
+                        acted = true;
                         try { act( f ); }
-                        catch( Exception x ) { error = x; f.Close(); }
+                        catch( Exception x ) { error = error ?? x; f.Close(); }
                         return;
                     }
             };
+            // Mono fires no timer again while its Tick runs, so a second one closes what act leaves open.
+            System.Windows.Forms.Timer watch = new System.Windows.Forms.Timer { Interval = 100 };
+            watch.Tick += ( s, e ) =>
+            {
+                if( DateTime.Now < end ) return;
+                error = error ?? new Exception( "timed out" );
+                ArrayList opened = new ArrayList();
+                foreach( Form f in Application.OpenForms )
+                    if( !before.Contains( f ) )
+                        opened.Insert( 0, f );
+                foreach( Form f in opened )
+                    f.Close();
+            };
             timer.Start();
+            watch.Start();
             open();
             timer.Dispose();
+            watch.Dispose();
+            if( error == null && !acted )
+                error = new Exception( "no form showed" );
             if( error != null )
                 throw new Exception( error.Message, error );
         }
@@ -136,12 +158,16 @@ namespace PhidgetHealth.Tests
     {
         public readonly string Dir = Application.StartupPath;
         public readonly string Work = Path.Combine( Path.GetTempPath(), "ph-" + Guid.NewGuid().ToString( "N" ) );
+        // Mono's file dialogs keep their settings and recent files in the home folder.
+        static readonly string USER = Environment.GetFolderPath( Environment.SpecialFolder.UserProfile );
+        readonly string[] newInUser = new string[] { ".mono", ".recently-used" }
+            .Where( p => !File.Exists( Path.Combine( USER, p ) ) && !Directory.Exists( Path.Combine( USER, p ) ) ).ToArray();
         TcpListener listener;
         TcpClient server;
 
         public Home( string users = "", string settings = "" )
         {
-            Clean();
+            Clean( Dir, "users.txt", "data", "photo" );
             Directory.CreateDirectory( Path.Combine( Dir, "data" ) );
             if( users != "" )
                 File.WriteAllText( Path.Combine( Dir, "users.txt" ), users );
@@ -149,6 +175,8 @@ namespace PhidgetHealth.Tests
             listener.Start();
             Directory.CreateDirectory( Work );
             Environment.CurrentDirectory = Work;
+            // Mono's file dialogs start in the Desktop folder and refuse to save while it is missing.
+            Environment.SetEnvironmentVariable( "XDG_DESKTOP_DIR", Path.GetTempPath() );
             File.WriteAllText( "setting.txt", "textBoxIp\t127.0.0.1\nnumericUpDownPort\t" + Port + "\nnumericUpDownWeightConfirmTime\t1\n" + settings );
         }
 
@@ -178,16 +206,17 @@ namespace PhidgetHealth.Tests
             if( server != null ) server.Close();
             listener.Stop();
             Environment.CurrentDirectory = Path.GetTempPath();
-            Clean();
+            Clean( Dir, "users.txt", "data", "photo" );
+            Clean( USER, newInUser );
             Directory.Delete( Work, true );
         }
 
-        void Clean()
+        static void Clean( string dir, params string[] paths )
         {
-            foreach( string path in new string[] { "users.txt", "data", "photo" } )
+            foreach( string path in paths )
             {
-                if( File.Exists( Path.Combine( Dir, path ) ) ) File.Delete( Path.Combine( Dir, path ) );
-                if( Directory.Exists( Path.Combine( Dir, path ) ) ) Directory.Delete( Path.Combine( Dir, path ), true );
+                if( File.Exists( Path.Combine( dir, path ) ) ) File.Delete( Path.Combine( dir, path ) );
+                if( Directory.Exists( Path.Combine( dir, path ) ) ) Directory.Delete( Path.Combine( dir, path ), true );
             }
         }
     }
