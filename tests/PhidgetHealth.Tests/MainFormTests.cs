@@ -16,6 +16,17 @@ namespace PhidgetHealth.Tests
             return Ui.Get<T>( o, name );
         }
 
+        // Starts the program with the given users.txt and settings, and acts on its main window.
+        static void WithForm( string users, string settings, Action<Home, MainForm> act )
+        {
+            Ui.Run( () =>
+            {
+                using( Home home = new Home( users, settings ) )
+                using( MainForm form = Ui.Start() )
+                    act( home, form );
+            } );
+        }
+
         [Fact]
         public void StartLoadsUsersReadingsAndConnects()
         {
@@ -41,94 +52,78 @@ namespace PhidgetHealth.Tests
         [Fact]
         public void ConnectAndDisconnectButtons()
         {
-            Ui.Run( () =>
+            WithForm( TARO, "", ( home, form ) =>
             {
-                using( Home home = new Home( TARO ) )
-                using( MainForm form = Ui.Start() )
-                {
-                    F<TabControl>( form, "tabControl" ).SelectedTab = F<TabPage>( form, "tabPageSetting" );
-                    F<Button>( form, "buttonDisconnect" ).PerformClick();
-                    Assert.Equal( "PhidgetServerから切断しました", F<StatusBar>( form, "statusBar" ).Text );
-                    Assert.StartsWith( "PhidgetServerから切断しました", F<TextBox>( form, "textBoxMessage" ).Text );
-                    Assert.True( F<Button>( form, "buttonConnect" ).Enabled );
+                F<TabControl>( form, "tabControl" ).SelectedTab = F<TabPage>( form, "tabPageSetting" );
+                F<Button>( form, "buttonDisconnect" ).PerformClick();
+                Assert.Equal( "PhidgetServerから切断しました", F<StatusBar>( form, "statusBar" ).Text );
+                Assert.StartsWith( "PhidgetServerから切断しました", F<TextBox>( form, "textBoxMessage" ).Text );
+                Assert.True( F<Button>( form, "buttonConnect" ).Enabled );
 
-                    F<Button>( form, "buttonConnect" ).PerformClick();
-                    Assert.Equal( "PhidgetServerに接続しました.[127.0.0.1:" + home.Port + "]", F<StatusBar>( form, "statusBar" ).Text );
-                    Assert.False( F<Button>( form, "buttonConnect" ).Enabled );
-                }
+                F<Button>( form, "buttonConnect" ).PerformClick();
+                Assert.Equal( "PhidgetServerに接続しました.[127.0.0.1:" + home.Port + "]", F<StatusBar>( form, "statusBar" ).Text );
+                Assert.False( F<Button>( form, "buttonConnect" ).Enabled );
             } );
         }
 
         [Fact]
         public void CardReadMarksRegisteredAndOffersUnknown()
         {
-            Ui.Run( () =>
+            WithForm( TARO, "", ( home, form ) =>
             {
-                using( Home home = new Home( TARO ) )
-                using( MainForm form = Ui.Start() )
-                {
-                    TextBox id = F<TextBox>( form, "textBoxId" );
-                    Button register = F<Button>( form, "buttonRegister" );
-                    ListViewItem row = F<ListView>( form, "listViewId" ).Items[0];
+                TextBox id = F<TextBox>( form, "textBoxId" );
+                Button register = F<Button>( form, "buttonRegister" );
+                ListViewItem row = F<ListView>( form, "listViewId" ).Items[0];
 
-                    home.Send( "In,RFID,1234" );
-                    Ui.WaitFor( () => id.Text == "1234" && row.ForeColor == Color.Red );
-                    Assert.False( register.Enabled );
+                home.Send( "In,RFID,1234" );
+                Ui.WaitFor( () => id.Text == "1234" && row.ForeColor == Color.Red );
+                Assert.False( register.Enabled );
 
-                    home.Send( "In,RFID,9999" );
-                    Ui.WaitFor( () => register.Enabled );
-                    Assert.Equal( "9999", id.Text );
+                home.Send( "In,RFID,9999" );
+                Ui.WaitFor( () => register.Enabled );
+                Assert.Equal( "9999", id.Text );
 
-                    home.Send( "In,RFID,0" );
-                    Ui.WaitFor( () => id.Text == "No Card" && row.ForeColor == Color.Black );
-                    Assert.False( register.Enabled );
-                }
+                home.Send( "In,RFID,0" );
+                Ui.WaitFor( () => id.Text == "No Card" && row.ForeColor == Color.Black );
+                Assert.False( register.Enabled );
             } );
         }
 
         [Fact]
         public void TypedIdActsAsCard()
         {
-            Ui.Run( () =>
+            WithForm( TARO, "", ( home, form ) =>
             {
-                using( Home home = new Home( TARO ) )
-                using( MainForm form = Ui.Start() )
-                {
-                    TextBox id = F<TextBox>( form, "textBoxId" );
-                    id.Text = "5678";
-                    Ui.Key( id, Keys.Enter );
-                    Assert.Equal( "5678", F<string>( form, "currentId" ) );
-                    Assert.True( F<Button>( form, "buttonRegister" ).Enabled );
+                TextBox id = F<TextBox>( form, "textBoxId" );
+                id.Text = "5678";
+                Ui.Key( id, Keys.Enter );
+                Assert.Equal( "5678", F<string>( form, "currentId" ) );
+                Assert.True( F<Button>( form, "buttonRegister" ).Enabled );
 
-                    id.Text = "1234";
-                    Ui.Call( id, "OnLeave", EventArgs.Empty );
-                    Assert.Equal( "1234", F<string>( form, "currentId" ) );
-                    Assert.False( F<Button>( form, "buttonRegister" ).Enabled );
-                }
+                id.Text = "1234";
+                Ui.Call( id, "OnLeave", EventArgs.Empty );
+                Assert.Equal( "1234", F<string>( form, "currentId" ) );
+                Assert.False( F<Button>( form, "buttonRegister" ).Enabled );
             } );
         }
 
         [Fact]
         public void RegisterAddsCardOnce()
         {
-            Ui.Run( () =>
+            WithForm( TARO, "", ( home, form ) =>
             {
-                using( Home home = new Home( TARO ) )
-                using( MainForm form = Ui.Start() )
-                {
-                    Button register = F<Button>( form, "buttonRegister" );
-                    home.Send( "In,RFID,5678" );
-                    Ui.WaitFor( () => register.Enabled );
-                    F<TabControl>( form, "tabControl" ).SelectedTab = F<TabPage>( form, "tabPageId" );
-                    register.PerformClick();
-                    register.PerformClick();
+                Button register = F<Button>( form, "buttonRegister" );
+                home.Send( "In,RFID,5678" );
+                Ui.WaitFor( () => register.Enabled );
+                F<TabControl>( form, "tabControl" ).SelectedTab = F<TabPage>( form, "tabPageId" );
+                register.PerformClick();
+                register.PerformClick();
 
-                    ListView ids = F<ListView>( form, "listViewId" );
-                    Assert.Equal( 2, ids.Items.Count );
-                    Assert.Equal( "5678", ids.Items[1].Text );
-                    Assert.Equal( "5678", Ui.UserOf( form, "5678" ).id );
-                    Assert.Equal( "Error: IDは既に登録済みです．", F<StatusBar>( form, "statusBar" ).Text );
-                }
+                ListView ids = F<ListView>( form, "listViewId" );
+                Assert.Equal( 2, ids.Items.Count );
+                Assert.Equal( "5678", ids.Items[1].Text );
+                Assert.Equal( "5678", Ui.UserOf( form, "5678" ).id );
+                Assert.Equal( "Error: IDは既に登録済みです．", F<StatusBar>( form, "statusBar" ).Text );
             } );
         }
 
@@ -143,158 +138,126 @@ namespace PhidgetHealth.Tests
         [Fact]
         public void ProfileOkUpdatesRowComboAndFile()
         {
-            Ui.Run( () =>
+            WithForm( TARO, "", ( home, form ) =>
             {
-                using( Home home = new Home( TARO ) )
-                using( MainForm form = Ui.Start() )
-                {
-                    for( int n = 0; n < 2; n++ )
-                        EditProfile( form, f =>
-                        {
-                            F<TextBox>( f, "textBoxName" ).Text = "jiro";
-                            F<NumericUpDown>( f, "numericUpDownHeight" ).Value = 180;
-                            F<RadioButton>( f, "radioButtonWoman" ).Checked = true;
-                            F<Button>( f, "buttonOk" ).PerformClick();
-                        } );
+                for( int n = 0; n < 2; n++ )
+                    EditProfile( form, f =>
+                    {
+                        F<TextBox>( f, "textBoxName" ).Text = "jiro";
+                        F<NumericUpDown>( f, "numericUpDownHeight" ).Value = 180;
+                        F<RadioButton>( f, "radioButtonWoman" ).Checked = true;
+                        F<Button>( f, "buttonOk" ).PerformClick();
+                    } );
 
-                    Assert.Equal( "jiro", F<ListView>( form, "listViewId" ).Items[0].SubItems[1].Text );
-                    Assert.Equal( new object[] { "jiro" }, F<ComboBox>( form, "comboBoxUser" ).Items.Cast<object>() );
-                    Assert.Equal( "1234\tjiro\t180\t1\n", home.Read( "users.txt" ) );
-                }
+                Assert.Equal( "jiro", F<ListView>( form, "listViewId" ).Items[0].SubItems[1].Text );
+                Assert.Equal( new object[] { "jiro" }, F<ComboBox>( form, "comboBoxUser" ).Items.Cast<object>() );
+                Assert.Equal( "1234\tjiro\t180\t1\n", home.Read( "users.txt" ) );
             } );
         }
 
         [Fact]
         public void ProfileCancelChangesNothing()
         {
-            Ui.Run( () =>
+            WithForm( TARO, "", ( home, form ) =>
             {
-                using( Home home = new Home( TARO ) )
-                using( MainForm form = Ui.Start() )
+                EditProfile( form, f =>
                 {
-                    EditProfile( form, f =>
-                    {
-                        F<TextBox>( f, "textBoxName" ).Text = "jiro";
-                        F<NumericUpDown>( f, "numericUpDownHeight" ).Value = 180;
-                        F<Button>( f, "buttonCancel" ).PerformClick();
-                    } );
+                    F<TextBox>( f, "textBoxName" ).Text = "jiro";
+                    F<NumericUpDown>( f, "numericUpDownHeight" ).Value = 180;
+                    F<Button>( f, "buttonCancel" ).PerformClick();
+                } );
 
-                    Assert.Equal( "taro", Ui.UserOf( form, "1234" ).name );
-                    Assert.Equal( TARO, home.Read( "users.txt" ) );
-                    Assert.Equal( "taro", F<ListView>( form, "listViewId" ).Items[0].SubItems[1].Text );
-                }
+                Assert.Equal( "taro", Ui.UserOf( form, "1234" ).name );
+                Assert.Equal( TARO, home.Read( "users.txt" ) );
+                Assert.Equal( "taro", F<ListView>( form, "listViewId" ).Items[0].SubItems[1].Text );
             } );
         }
 
         [Fact]
         public void DeleteKeyRemovesUser()
         {
-            Ui.Run( () =>
+            WithForm( TARO + "5678\thanako\t150\t1\n", "", ( home, form ) =>
             {
-                using( Home home = new Home( TARO + "5678\thanako\t150\t1\n" ) )
-                using( MainForm form = Ui.Start() )
-                {
-                    ListView ids = F<ListView>( form, "listViewId" );
-                    F<TabControl>( form, "tabControl" ).SelectedTab = F<TabPage>( form, "tabPageId" );
-                    ids.Items[0].Selected = true;
-                    Ui.Key( ids, Keys.Delete );
+                ListView ids = F<ListView>( form, "listViewId" );
+                F<TabControl>( form, "tabControl" ).SelectedTab = F<TabPage>( form, "tabPageId" );
+                ids.Items[0].Selected = true;
+                Ui.Key( ids, Keys.Delete );
 
-                    Assert.Single( ids.Items );
-                    Assert.Equal( "5678", ids.Items[0].Text );
-                    Assert.Equal( new object[] { "hanako" }, F<ComboBox>( form, "comboBoxUser" ).Items.Cast<object>() );
-                    Assert.Equal( "5678\thanako\t150\t1\n", home.Read( "users.txt" ) );
-                }
+                Assert.Single( ids.Items );
+                Assert.Equal( "5678", ids.Items[0].Text );
+                Assert.Equal( new object[] { "hanako" }, F<ComboBox>( form, "comboBoxUser" ).Items.Cast<object>() );
+                Assert.Equal( "5678\thanako\t150\t1\n", home.Read( "users.txt" ) );
             } );
         }
 
         [Fact]
         public void ComboChoosesCurrentUser()
         {
-            Ui.Run( () =>
+            WithForm( TARO + "5678\thanako\t150\t1\n", "", ( home, form ) =>
             {
-                using( Home home = new Home( TARO + "5678\thanako\t150\t1\n" ) )
-                using( MainForm form = Ui.Start() )
-                {
-                    ComboBox users = F<ComboBox>( form, "comboBoxUser" );
-                    users.SelectedIndex = users.Items.IndexOf( "hanako" );
-                    Assert.Equal( "5678", F<string>( form, "currentId" ) );
-                    users.SelectedIndex = users.Items.IndexOf( "taro" );
-                    Assert.Equal( "1234", F<string>( form, "currentId" ) );
-                }
+                ComboBox users = F<ComboBox>( form, "comboBoxUser" );
+                users.SelectedIndex = users.Items.IndexOf( "hanako" );
+                Assert.Equal( "5678", F<string>( form, "currentId" ) );
+                users.SelectedIndex = users.Items.IndexOf( "taro" );
+                Assert.Equal( "1234", F<string>( form, "currentId" ) );
             } );
         }
 
         [Fact]
         public void SteadyWeightIsRegisteredAndResetClearsIt()
         {
-            Ui.Run( () =>
+            WithForm( TARO, "comboBoxUser\t1234\n", ( home, form ) =>
             {
-                using( Home home = new Home( TARO, "comboBoxUser\t1234\n" ) )
-                using( MainForm form = Ui.Start() )
-                {
-                    NumericUpDown weight = F<NumericUpDown>( form, "numericUpDownWeight" );
-                    home.Send( "In,Weight,60" );
-                    Ui.WaitFor( () => File.Exists( Path.Combine( home.Dir, "data", "1234.txt" ) ) && home.Read( "data/1234.txt" ).EndsWith( "\t60\n" ) );
-                    Assert.True( F<bool>( form, "weightRegistered" ) );
-                    Assert.Equal( 60m, weight.Value );
-                    Assert.Equal( Color.LightYellow, F<TabPage>( form, "tabPageWeight" ).BackColor );
-                    Assert.StartsWith( "登録: ", F<StatusBar>( form, "statusBar" ).Text );
-                    Assert.Single( Ui.UserOf( form, "1234" ).weightDates );
+                NumericUpDown weight = F<NumericUpDown>( form, "numericUpDownWeight" );
+                home.Send( "In,Weight,60" );
+                Ui.WaitFor( () => File.Exists( Path.Combine( home.Dir, "data", "1234.txt" ) ) && home.Read( "data/1234.txt" ).EndsWith( "\t60\n" ) );
+                Assert.True( F<bool>( form, "weightRegistered" ) );
+                Assert.Equal( 60m, weight.Value );
+                Assert.Equal( Color.LightYellow, F<TabPage>( form, "tabPageWeight" ).BackColor );
+                Assert.StartsWith( "登録: ", F<StatusBar>( form, "statusBar" ).Text );
+                Assert.Single( Ui.UserOf( form, "1234" ).weightDates );
 
-                    home.Send( "In,Weight,0.5" );
-                    Ui.WaitFor( () => !F<bool>( form, "weightRegistered" ) );
-                    Assert.Equal( 0m, weight.Value );
-                    Assert.Equal( "クリア:", F<StatusBar>( form, "statusBar" ).Text );
-                }
+                home.Send( "In,Weight,0.5" );
+                Ui.WaitFor( () => !F<bool>( form, "weightRegistered" ) );
+                Assert.Equal( 0m, weight.Value );
+                Assert.Equal( "クリア:", F<StatusBar>( form, "statusBar" ).Text );
             } );
         }
 
         [Fact]
         public void OffsetIsAddedToTheScale()
         {
-            Ui.Run( () =>
+            WithForm( TARO, "numericUpDownOffset\t-0.5\n", ( home, form ) =>
             {
-                using( Home home = new Home( TARO, "numericUpDownOffset\t-0.5\n" ) )
-                using( MainForm form = Ui.Start() )
-                {
-                    home.Send( "In,Weight,60.3" );
-                    Ui.WaitFor( () => F<NumericUpDown>( form, "numericUpDownWeight" ).Value == 59.8m );
-                }
+                home.Send( "In,Weight,60.3" );
+                Ui.WaitFor( () => F<NumericUpDown>( form, "numericUpDownWeight" ).Value == 59.8m );
             } );
         }
 
         [Fact]
         public void WeightUnderResetLevelIsNeverRegistered()
         {
-            Ui.Run( () =>
+            WithForm( TARO, "comboBoxUser\t1234\n", ( home, form ) =>
             {
-                using( Home home = new Home( TARO, "comboBoxUser\t1234\n" ) )
-                using( MainForm form = Ui.Start() )
-                {
-                    home.Send( "In,Weight,0.8" );
-                    Ui.Pump( 1500 );
-                    Assert.False( F<bool>( form, "weightRegistered" ) );
-                    Assert.Empty( Ui.UserOf( form, "1234" ).weightDates );
-                }
+                home.Send( "In,Weight,0.8" );
+                Ui.Pump( 1500 );
+                Assert.False( F<bool>( form, "weightRegistered" ) );
+                Assert.Empty( Ui.UserOf( form, "1234" ).weightDates );
             } );
         }
 
         [Fact]
         public void WeightChangedBeyondErrorRestartsTheWait()
         {
-            Ui.Run( () =>
+            WithForm( TARO, "comboBoxUser\t1234\n", ( home, form ) =>
             {
-                using( Home home = new Home( TARO, "comboBoxUser\t1234\n" ) )
-                using( MainForm form = Ui.Start() )
-                {
-                    home.Send( "In,Weight,60" );
-                    home.Send( "In,Weight,65" );
-                    home.Send( "In,Weight,65.5" );
-                    Ui.WaitFor( () => F<bool>( form, "weightRegistered" ) );
-                    User user = Ui.UserOf( form, "1234" );
-                    Assert.Single( user.weightDates );
-                    Assert.InRange( user.Get( (DateTime)user.weightDates[0] ), 65, 65.5 );
-                }
+                home.Send( "In,Weight,60" );
+                home.Send( "In,Weight,65" );
+                home.Send( "In,Weight,65.5" );
+                Ui.WaitFor( () => F<bool>( form, "weightRegistered" ) );
+                User user = Ui.UserOf( form, "1234" );
+                Assert.Single( user.weightDates );
+                Assert.InRange( user.Get( (DateTime)user.weightDates[0] ), 65, 65.5 );
             } );
         }
 
@@ -332,21 +295,17 @@ namespace PhidgetHealth.Tests
         [Fact]
         public void DebugLogShowsLinesUntilUntickedAndErrorsAlways()
         {
-            Ui.Run( () =>
+            WithForm( TARO, "", ( home, form ) =>
             {
-                using( Home home = new Home( TARO ) )
-                using( MainForm form = Ui.Start() )
-                {
-                    TextBox log = F<TextBox>( form, "textBoxMessage" );
-                    home.Send( "In,RFID,1234" );
-                    Ui.WaitFor( () => log.Text.StartsWith( "In,RFID,1234\r\n" ) );
+                TextBox log = F<TextBox>( form, "textBoxMessage" );
+                home.Send( "In,RFID,1234" );
+                Ui.WaitFor( () => log.Text.StartsWith( "In,RFID,1234\r\n" ) );
 
-                    F<CheckBox>( form, "checkBoxMessage" ).Checked = false;
-                    home.Send( "In,RFID,0" );
-                    home.Send( "In,Weight,abc" );
-                    Ui.WaitFor( () => log.Text.StartsWith( "Error: System.FormatException" ) );
-                    Assert.DoesNotContain( "In,RFID,0", log.Text );
-                }
+                F<CheckBox>( form, "checkBoxMessage" ).Checked = false;
+                home.Send( "In,RFID,0" );
+                home.Send( "In,Weight,abc" );
+                Ui.WaitFor( () => log.Text.StartsWith( "Error: System.FormatException" ) );
+                Assert.DoesNotContain( "In,RFID,0", log.Text );
             } );
         }
 
