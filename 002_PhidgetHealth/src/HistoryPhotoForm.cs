@@ -241,6 +241,8 @@ namespace PhidgetHealth
 				{
 					components.Dispose();
 				}
+				graphics.Dispose();
+				graphicsPhoto.Dispose();
 			}
 			base.Dispose( disposing );
 		}
@@ -255,7 +257,9 @@ namespace PhidgetHealth
 
 		private void panelGraph_Paint(object sender, System.Windows.Forms.PaintEventArgs e)
 		{
-			// The panel may have been scaled to the font since the constructor took its Graphics.
+			// The panel may have been scaled to the font since the constructor took its Graphics,
+			// so the old one is released and a new one taken.
+			this.graphics.Dispose();
 			this.graphics = this.panelGraph.CreateGraphics();
 			UpdateGraphics();
 		}
@@ -453,8 +457,7 @@ namespace PhidgetHealth
 			
 			foreach(string file in files)
 			{
-				// The base name is used as a regex pattern and matched anywhere in each thumbnail
-				// path. The first match is taken.
+				// The thumbnail is the one whose file name, without extension, is the photo's.
 				int index = FindElement(thumbs, Path.GetFileNameWithoutExtension(file));
 				Bitmap bitmap = null;
 				DateTime date;
@@ -492,8 +495,7 @@ namespace PhidgetHealth
 			int ret = -1;
 			for(int index = 0; index<array.Length; index++)
 			{
-				Match match = Regex.Match(array[index], targetStr);
-				if(match.Success)
+				if(Path.GetFileNameWithoutExtension(array[index]) == targetStr)
 				{
 					ret = index;
 					break;
@@ -559,6 +561,8 @@ namespace PhidgetHealth
 						// 100x75.
 						int cy = (int)(srcBm.Height*((double)cx/srcBm.Width));
 						bitmap = new Bitmap(srcBm, cx, cy);
+						// The full-size image is released at once, so the photo file is not held.
+						srcBm.Dispose();
 					}
 					catch
 					{

@@ -327,6 +327,8 @@ namespace PhidgetHealth
             //--------------------------------
             // 二番目のファイルのパースを行う
             //--------------------------------
+            // The first file's rows give the dates, so its reader stays open beside the second.
+            StreamReader firstReader = reader;
             reader = new StreamReader( fullPath );
             reader.ReadLine();
             line = reader.ReadLine();
@@ -355,19 +357,33 @@ namespace PhidgetHealth
             //--------------------------------
             // すべての行をなめる
             //--------------------------------
-            while(true)
+            try
             {
-                // 一行読み込み
-                line = reader.ReadLine();
-                if( line == null )
-                    break;
+                // A pair without the year, time or value column adds no rows.
+                if( yearIndex < 0 || timeIndex < 0 || indicateIndex2 < 0 )
+                    return;
 
-                string[] strs = line.Split( ',' );
-                // The value column comes from the second file, while year and time come from the
-                // first file's header positions.
-                double weight = Double.Parse( strs[indicateIndex2] ); 
-                // Imported rows only go into the list view; they do not reach the user object.
-                AddList( strs[yearIndex] + " " + strs[timeIndex], weight );
+                while(true)
+                {
+                    // 一行読み込み
+                    line = reader.ReadLine();
+                    string firstLine = firstReader.ReadLine();
+                    if( line == null || firstLine == null )
+                        break;
+
+                    string[] strs = line.Split( ',' );
+                    string[] firstRowStrs = firstLine.Split( ',' );
+                    // The value column comes from the second file's row, and year and time from
+                    // the first file's row on the same line.
+                    double weight = Double.Parse( strs[indicateIndex2] ); 
+                    // Imported rows only go into the list view; they do not reach the user object.
+                    AddList( firstRowStrs[yearIndex] + " " + firstRowStrs[timeIndex], weight );
+                }
+            }
+            finally
+            {
+                firstReader.Close();
+                reader.Close();
             }
         }
     

@@ -145,6 +145,9 @@ namespace PhidgetHealth
             LoadWeightAll();
             UpdateCurrentId();
 			disposing = false;
+			// The window handle is made before connecting, so that lines received at once can be
+			// handed to the UI thread.
+			CreateHandle();
 			// Connecting comes last, after disposing is cleared, so a successful connect also
 			// starts the receive thread and updates the buttons.
 			StartConnect();
@@ -234,8 +237,8 @@ namespace PhidgetHealth
         //====================================================================
         public void SetCurrentId( string id )
         {
-            // CheckMatchId runs on the receive thread, so the text box is updated through Invoke
-            // on the UI thread.
+            // The text box is updated through Invoke, so it is changed on the UI thread from
+            // wherever this is called.
             currentId = id;
             if( !disposing )
                 textBoxId.Invoke( new EventHandler( TextBoxIdUpdate ) );
@@ -340,8 +343,8 @@ namespace PhidgetHealth
 			}
 			catch( Exception e )
 			{
-				// On failure phidgetClient keeps the new, unconnected client and StartConnect
-				// returns early.
+				// On failure the new, unconnected client is closed and StartConnect returns early.
+				phidgetClient.Close();
 				PrintError( e.Message );
 				return false;
 			}
@@ -416,11 +419,16 @@ namespace PhidgetHealth
 						// quiet server does not end the loop.
 						string line = reader.ReadLine();
 
-						// デバッグに表示
-						PrintDebug( line );
+						// The line changes controls, so it is handled on the UI thread; an exception
+						// there comes back here.
+						Invoke( (MethodInvoker)delegate
+						{
+							// デバッグに表示
+							PrintDebug( line );
 
-						// 受信データ解析
-						Parse( line );
+							// 受信データ解析
+							Parse( line );
+						} );
 					}
 					catch( IOException )
 					{
@@ -434,8 +442,9 @@ namespace PhidgetHealth
             catch( Exception e )
             {
                 // Any other exception, such as a parse error, ends the thread for good; rxThread
-                // stays non-null, so StartThread will not restart it.
-                PrintError( e.ToString() );
+                // stays non-null, so StartThread will not restart it. Invoke may hand a parse
+                // error back wrapped, so the innermost exception is logged.
+                PrintError( e.GetBaseException().ToString() );
             }
         }
 
@@ -463,9 +472,10 @@ namespace PhidgetHealth
                     // gives 59.8.
                     double weight = Double.Parse( units[2] ) + (double)numericUpDownOffset.Value;
                     // Once a weight is registered the display freezes on it until the reading
-                    // drops below the reset level.
+                    // drops below the reset level. A weight outside the box's range shows at its
+                    // nearest end.
                     if( !weightRegistered )
-                        numericUpDownWeight.Value = (decimal)weight;
+                        numericUpDownWeight.Value = Math.Max( numericUpDownWeight.Minimum, Math.Min( (decimal)weight, numericUpDownWeight.Maximum ) );
 
                     // With the default reset of 1 kg, a reading of 0.8 clears the state and aborts
                     // no pending confirmation already counted.
@@ -573,7 +583,8 @@ namespace PhidgetHealth
                     else if( !timerWeightChanged )
                     {
                         // 体重の変動がない場合
-                        SetWeight( currentWeight );
+                        // SetWeight changes controls, so it runs on the UI thread.
+                        Invoke( (MethodInvoker)delegate { SetWeight( currentWeight ); } );
                         exit = true;
                     }
                 }
@@ -588,9 +599,13 @@ namespace PhidgetHealth
             }
             finally
             {
-                // Resetting here lets the next over-threshold reading start a fresh timer.
-                timerThread = null;
-				timerWeightWorking = false;
+                // Resetting here lets the next over-threshold reading start a fresh timer, unless
+                // a newer timer thread has already started.
+                if( timerThread == null || timerThread == Thread.CurrentThread )
+                {
+                    timerThread = null;
+                    timerWeightWorking = false;
+                }
 			}
         }
 
@@ -1246,7 +1261,7 @@ namespace PhidgetHealth
 		//====================================================================
 		private void TextBoxIdUpdate( object sender, EventArgs e )
 		{
-			// Locks this form while reading currentId, which the receive thread writes.
+			// Locks this form while reading currentId.
 			lock( this )
 			{
 				if( currentId == "0" )
@@ -1451,8 +1466,14 @@ namespace PhidgetHealth
         //====================================================================
         private void StartConnect()
         {
-            // IPAddress.Parse throws on malformed text; this is not caught here.
-            if( !Connect( IPAddress.Parse( textBoxIp.Text ), (int)numericUpDownPort.Value ) )
+            // Text that is not an IP address is logged as an error, like a failed connect.
+            IPAddress ip;
+            if( !IPAddress.TryParse( textBoxIp.Text, out ip ) )
+            {
+                PrintError( "IPアドレスが正しくありません．[{0}]", textBoxIp.Text );
+                return;
+            }
+            if( !Connect( ip, (int)numericUpDownPort.Value ) )
                 return;
 
             string m = string.Format( "PhidgetServerに接続しました.[{0}:{1}]",
@@ -1534,7 +1555,9 @@ namespace PhidgetHealth
         //====================================================================
         private void buttonHistoryList_Click( object sender, System.EventArgs e )
 		{
-            // currentId may not be a registered user; the form then gets null.
+            // currentId may not be a registered user, e.g. with no card; then nothing opens.
+            if( !userHolder.ContainsKey( currentId ) )
+                return;
             ListForm f = new ListForm( (User)userHolder[currentId] );
             f.ShowDialog(this);
             // The returned user replaces the stored one and its file is rewritten, whatever the
@@ -1550,6 +1573,8 @@ namespace PhidgetHealth
         //====================================================================
         private void buttonHistoryView_Click( object sender, System.EventArgs e )
 		{
+            if( !userHolder.ContainsKey( currentId ) )
+                return;
             HistoryPhotoForm f = new HistoryPhotoForm( (User)userHolder[currentId] );
             f.ShowDialog(this);
         }
@@ -1589,6 +1614,7 @@ namespace PhidgetHealth
                 setting.Set( numericUpDownWeightConfirmTime.Name, numericUpDownWeightConfirmTime.Value.ToString() );
                 setting.Set( numericUpDownWeightConfirmError.Name, numericUpDownWeightConfirmError.Value.ToString() );
                 setting.Set( numericUpDownOffset.Name, numericUpDownOffset.Value.ToString() );
+                setting.Set( numericUpDownWeightReset.Name, numericUpDownWeightReset.Value.ToString() );
                 setting.Set( checkBoxMessage.Name, checkBoxMessage.Checked.ToString() );
                 if( comboBoxUser.SelectedItem != null )
                     setting.Set( comboBoxUser.Name, GetIdByName(comboBoxUser.SelectedItem.ToString()) );
@@ -1626,6 +1652,11 @@ namespace PhidgetHealth
 				setting.Get( numericUpDownOffset.Name, ref data );
 				if( data != "" )
 					numericUpDownOffset.Value = Decimal.Parse( data );
+
+				data = "";
+				setting.Get( numericUpDownWeightReset.Name, ref data );
+				if( data != "" )
+					numericUpDownWeightReset.Value = Decimal.Parse( data );
 
 				data = "";
 				setting.Get( checkBoxMessage.Name, ref data );
@@ -1703,16 +1734,17 @@ namespace PhidgetHealth
 
 					// tabで区切るので、tabで分解
                     string[] units = line.Split( "\t".ToCharArray() );
-					// Lines with fewer than four fields are skipped; bad numbers throw and stop
-					// the rest of the load.
-					if( units.Length < 4 )
+					// Lines with fewer than four fields, bad numbers or an ID already loaded are
+					// skipped, and the rest of the file still loads.
+					double height;
+					int sex;
+					if( units.Length < 4 || !Double.TryParse( units[2], out height ) || !Int32.TryParse( units[3], out sex ) || userHolder.ContainsKey( units[0] ) )
 					{
 						continue;
 					}
 
 					// ユーザ情報生成
-                    User user = new User( units[0], units[1], Double.Parse(units[2]), (User.Sexes)Int32.Parse(units[3]) );
-                    // A duplicate ID in the file throws here and ends loading.
+                    User user = new User( units[0], units[1], height, (User.Sexes)sex );
                     userHolder.Add( user.id, user );
 
 					// リスト作成
@@ -1834,14 +1866,16 @@ namespace PhidgetHealth
 
                     // テキストで区切るので分解
                     string[] units = line.Split( "\t".ToCharArray() );
-                    if( units.Length < 2 )
+                    DateTime date;
+                    double weight;
+                    if( units.Length < 2 || !DateTime.TryParse( units[0], out date ) || !Double.TryParse( units[1], out weight ) )
                     {
                         continue;
                     }
 
-                    // Lines with fewer than two fields are skipped; a duplicate date keeps the
-                    // later line.
-                    user.Set( DateTime.Parse(units[0]), Double.Parse(units[1]) );
+                    // Lines with fewer than two fields or a bad date or weight are skipped; a
+                    // duplicate date keeps the later line.
+                    user.Set( date, weight );
                 }
             }
             catch( Exception e )

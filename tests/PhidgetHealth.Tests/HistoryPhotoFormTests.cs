@@ -15,7 +15,7 @@ namespace PhidgetHealth.Tests
     {
         static readonly DateTime TODAY = DateTime.Today;
 
-        static void WithGraph( Action<Home, Form> act )
+        static void WithGraph( Action<Home, Form> act, int opens = 1 )
         {
             using( Home home = new Home( "1234\ttaro\t170\t0\n", "comboBoxUser\t1234\n" ) )
             {
@@ -24,8 +24,11 @@ namespace PhidgetHealth.Tests
                 Directory.CreateDirectory( Path.Combine( home.Dir, "photo" ) );
                 Photo( home, "red.jpg", Color.Red, ImageFormat.Jpeg, TODAY.AddDays( -2 ).AddHours( 9 ) );
                 Photo( home, "blue.png", Color.Blue, ImageFormat.Png, TODAY.AddDays( -2 ).AddHours( 19 ) );
+                Photo( home, "(lime.png", Color.Lime, ImageFormat.Png, TODAY.AddDays( -3 ).AddHours( 9 ) );
                 using( MainForm form = Ui.Start() )
                 {
+                    for( int n = 1; n < opens; n++ )
+                        Ui.OnDialog( () => Ui.Get<Button>( form, "buttonHistoryGraph" ).PerformClick(), graph => graph.Close() );
                     Ui.OnDialog( () => Ui.Get<Button>( form, "buttonHistoryGraph" ).PerformClick(), graph =>
                     {
                         act( home, graph );
@@ -85,27 +88,48 @@ namespace PhidgetHealth.Tests
             return (int[])days.ToArray( typeof( int ) );
         }
 
+        // Moves the mouse over the bar in the given place from the left, and returns what the
+        // photo panel then shows.
+        static Bitmap Hover( Form graph, int place )
+        {
+            Panel panel = Ui.Get<Panel>( graph, "panelGraph" );
+            int dx = panel.Width / 7;
+            Ui.Call( panel, "OnMouseMove", new MouseEventArgs( MouseButtons.None, 0, place * dx + dx / 2, 100, 0 ) );
+            Ui.Pump( 300 );
+            return Ui.Screen( Ui.Get<Panel>( graph, "panelPhoto" ) );
+        }
+
         [Fact]
         public void HoverShowsTheDayAndItsPhotos()
         {
             Ui.Run( () => WithGraph( ( home, graph ) =>
             {
-                Panel panel = Ui.Get<Panel>( graph, "panelGraph" );
-                int dx = panel.Width / 7;
-                Ui.Call( panel, "OnMouseMove", new MouseEventArgs( MouseButtons.None, 0, 4 * dx + dx / 2, 100, 0 ) );
-                Ui.Pump( 300 );
-
-                DateTime day = TODAY.AddDays( -2 );
-                Assert.Equal( string.Format( "{0}年{1}月{2}日", day.Year, day.Month, day.Day ), Ui.Get<Label>( graph, "labelCurrentDay" ).Text );
-                Assert.True( File.Exists( Path.Combine( home.Dir, "photo", "thumbnail", "red.jpg" ) ) );
-                Assert.True( File.Exists( Path.Combine( home.Dir, "photo", "thumbnail", "blue.jpg" ) ) );
-                using( Bitmap photos = Ui.Screen( Ui.Get<Panel>( graph, "panelPhoto" ) ) )
+                using( Bitmap photos = Hover( graph, 4 ) )
                 {
                     int x = photos.Width / 2;
                     Color first = photos.GetPixel( x, 5 + 25 ), second = photos.GetPixel( x, 5 + 50 + 5 + 25 );
                     Assert.True( first.R > 200 && second.B > 200 || first.B > 200 && second.R > 200, first + " " + second );
                 }
+                DateTime day = TODAY.AddDays( -2 );
+                Assert.Equal( string.Format( "{0}年{1}月{2}日", day.Year, day.Month, day.Day ), Ui.Get<Label>( graph, "labelCurrentDay" ).Text );
+                Assert.True( File.Exists( Path.Combine( home.Dir, "photo", "thumbnail", "red.jpg" ) ) );
+                Assert.True( File.Exists( Path.Combine( home.Dir, "photo", "thumbnail", "blue.jpg" ) ) );
             } ) );
+        }
+
+        [Fact]
+        public void OpenedAgainPhotosTakeTheirOwnThumbnails()
+        {
+            // The second opening finds each thumbnail by its file name, also for a name that
+            // reads as a pattern.
+            Ui.Run( () => WithGraph( ( home, graph ) =>
+            {
+                using( Bitmap photos = Hover( graph, 3 ) )
+                {
+                    Color first = photos.GetPixel( photos.Width / 2, 5 + 25 );
+                    Assert.True( first.G > 200 && first.R < 100 && first.B < 100, first.ToString() );
+                }
+            }, 2 ) );
         }
 
         [Fact]

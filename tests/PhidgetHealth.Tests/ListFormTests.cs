@@ -116,14 +116,23 @@ namespace PhidgetHealth.Tests
                 string head = "a\nb\nc\nd\ne\nf\n";
                 string first = Path.Combine( home.Work, "first.csv" );
                 string second = Path.Combine( home.Work, "second.csv" );
+                // The date comes from the first file's row and the value from the second's, each
+                // found by its own header.
                 File.WriteAllText( first, head + "年,日時,表示値\n2026,12/05 07:00,70.1\n" );
-                File.WriteAllText( second, head + "年,日時,表示値\n2026,12/05 07:00,61.5\n" );
+                File.WriteAllText( second, head + "表示値,メモ\n61.5,x\n" );
                 Open( form, list =>
                 {
                     Ui.OnDialog( () => Ui.Get<Button>( list, "buttonImport" ).PerformClick(),
                         dialog => Ui.ChooseFiles( dialog, "\"" + first + "\" \"" + second + "\"" ) );
                     Assert.Contains( "2026 12/05 07:00=61.5", Texts( list ) );
                     Assert.Equal( 2, Rows( list ).Items.Count );
+
+                    // Both files are closed after an import, also after a value that is not a number.
+                    File.WriteAllText( first, head + "年,日時,表示値\n2026,12/06 07:00,70\n" );
+                    File.WriteAllText( second, head + "表示値\nabc\n" );
+                    Assert.ThrowsAny<Exception>( () => Ui.Call( list, "Import", first, second ) );
+                    File.WriteAllText( first, "" );
+                    File.WriteAllText( second, "" );
                     list.Close();
                 } );
                 Assert.Single( Ui.UserOf( form, "1234" ).weightHolder );

@@ -32,13 +32,15 @@ namespace PhidgetHealth.Tests
         {
             Ui.Run( () =>
             {
-                using( Home home = new Home( TARO ) )
+                // A malformed or repeated line is skipped, and the lines after it still load.
+                using( Home home = new Home( TARO + "5678\thanako\tabc\t1\n1234\tdup\t160\t0\n9012\tjiro\t180\t0\n" ) )
                 {
-                    home.Data( "1234", new DateTime( 2026, 12, 1, 8, 0, 0 ) + "\t60.5\n" + new DateTime( 2026, 12, 2, 8, 0, 0 ) + "\t61\n" );
+                    home.Data( "1234", new DateTime( 2026, 12, 1, 8, 0, 0 ) + "\t60.5\n" + new DateTime( 2026, 12, 1, 9, 0, 0 ) + "\tsixty\n"
+                        + new DateTime( 2026, 12, 2, 8, 0, 0 ) + "\t61\n" );
                     using( MainForm form = Ui.Start() )
                     {
                         Assert.Equal( "1234", F<ListView>( form, "listViewId" ).Items[0].Text );
-                        Assert.Equal( "taro", F<ComboBox>( form, "comboBoxUser" ).Items[0] );
+                        Assert.Equal( new object[] { "taro", "jiro" }, F<ComboBox>( form, "comboBoxUser" ).Items.Cast<object>() );
                         User user = Ui.UserOf( form, "1234" );
                         Assert.Equal( 2, user.weightDates.Count );
                         Assert.Equal( 60.5, user.Get( new DateTime( 2026, 12, 1, 8, 0, 0 ) ) );
@@ -60,6 +62,13 @@ namespace PhidgetHealth.Tests
                 Assert.StartsWith( "PhidgetServerから切断しました", F<TextBox>( form, "textBoxMessage" ).Text );
                 Assert.True( F<Button>( form, "buttonConnect" ).Enabled );
 
+                // Text that is not an IP address is logged, and connecting can be tried again.
+                F<TextBox>( form, "textBoxIp" ).Text = "abc";
+                F<Button>( form, "buttonConnect" ).PerformClick();
+                Assert.StartsWith( "Error: IPアドレスが正しくありません．[abc]", F<TextBox>( form, "textBoxMessage" ).Text );
+                Assert.True( F<Button>( form, "buttonConnect" ).Enabled );
+
+                F<TextBox>( form, "textBoxIp" ).Text = "127.0.0.1";
                 F<Button>( form, "buttonConnect" ).PerformClick();
                 Assert.Equal( "PhidgetServerに接続しました.[127.0.0.1:" + home.Port + "]", F<StatusBar>( form, "statusBar" ).Text );
                 Assert.False( F<Button>( form, "buttonConnect" ).Enabled );
@@ -204,24 +213,47 @@ namespace PhidgetHealth.Tests
         }
 
         [Fact]
-        public void SteadyWeightIsRegisteredAndResetClearsIt()
+        public void HistoryButtonsWithoutACurrentUserOpenNothing()
         {
             WithForm( TARO, "comboBoxUser\t1234\n", ( home, form ) =>
             {
-                NumericUpDown weight = F<NumericUpDown>( form, "numericUpDownWeight" );
-                home.Send( "In,Weight,60" );
-                Ui.WaitFor( () => File.Exists( Path.Combine( home.Dir, "data", "1234.txt" ) ) && home.Read( "data/1234.txt" ).EndsWith( "\t60\n" ) );
-                Assert.True( F<bool>( form, "weightRegistered" ) );
-                Assert.Equal( 60m, weight.Value );
-                Assert.Equal( Color.LightYellow, F<TabPage>( form, "tabPageWeight" ).BackColor );
-                Assert.StartsWith( "登録: ", F<StatusBar>( form, "statusBar" ).Text );
-                Assert.Single( Ui.UserOf( form, "1234" ).weightDates );
-
-                home.Send( "In,Weight,0.5" );
-                Ui.WaitFor( () => !F<bool>( form, "weightRegistered" ) );
-                Assert.Equal( 0m, weight.Value );
-                Assert.Equal( "クリア:", F<StatusBar>( form, "statusBar" ).Text );
+                // The card taken off the reader leaves no current user for リスト and グラフ.
+                home.Send( "In,RFID,0" );
+                Ui.WaitFor( () => F<TextBox>( form, "textBoxId" ).Text == "No Card" );
+                F<Button>( form, "buttonHistoryList" ).PerformClick();
+                F<Button>( form, "buttonHistoryGraph" ).PerformClick();
+                Assert.Single( Application.OpenForms );
             } );
+        }
+
+        [Fact]
+        public void SteadyWeightIsRegisteredAndResetClearsIt()
+        {
+            // Controls are changed on the UI thread only, not on the receive or timer thread.
+            Control.CheckForIllegalCrossThreadCalls = true;
+            try
+            {
+                WithForm( TARO, "comboBoxUser\t1234\n", ( home, form ) =>
+                {
+                    NumericUpDown weight = F<NumericUpDown>( form, "numericUpDownWeight" );
+                    home.Send( "In,Weight,60" );
+                    Ui.WaitFor( () => File.Exists( Path.Combine( home.Dir, "data", "1234.txt" ) ) && home.Read( "data/1234.txt" ).EndsWith( "\t60\n" ) );
+                    Assert.True( F<bool>( form, "weightRegistered" ) );
+                    Assert.Equal( 60m, weight.Value );
+                    Assert.Equal( Color.LightYellow, F<TabPage>( form, "tabPageWeight" ).BackColor );
+                    Assert.StartsWith( "登録: ", F<StatusBar>( form, "statusBar" ).Text );
+                    Assert.Single( Ui.UserOf( form, "1234" ).weightDates );
+
+                    home.Send( "In,Weight,0.5" );
+                    Ui.WaitFor( () => !F<bool>( form, "weightRegistered" ) );
+                    Assert.Equal( 0m, weight.Value );
+                    Assert.Equal( "クリア:", F<StatusBar>( form, "statusBar" ).Text );
+                } );
+            }
+            finally
+            {
+                Control.CheckForIllegalCrossThreadCalls = false;
+            }
         }
 
         [Fact]
@@ -229,6 +261,9 @@ namespace PhidgetHealth.Tests
         {
             WithForm( TARO, "numericUpDownOffset\t-0.5\n", ( home, form ) =>
             {
+                // A weight beyond the box's range shows at its end, and later lines are still read.
+                home.Send( "In,Weight,140" );
+                Ui.WaitFor( () => F<NumericUpDown>( form, "numericUpDownWeight" ).Value == 136m );
                 home.Send( "In,Weight,60.3" );
                 Ui.WaitFor( () => F<NumericUpDown>( form, "numericUpDownWeight" ).Value == 59.8m );
             } );
