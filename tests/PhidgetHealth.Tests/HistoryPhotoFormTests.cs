@@ -27,13 +27,14 @@ namespace PhidgetHealth.Tests
                 Photo( home, "(lime.png", Color.Lime, ImageFormat.Png, TODAY.AddDays( -3 ).AddHours( 9 ) );
                 using( MainForm form = Ui.Start() )
                 {
-                    for( int n = 1; n < opens; n++ )
-                        Ui.OnDialog( () => Ui.Get<Button>( form, "buttonHistoryGraph" ).PerformClick(), graph => graph.Close() );
-                    Ui.OnDialog( () => Ui.Get<Button>( form, "buttonHistoryGraph" ).PerformClick(), graph =>
-                    {
-                        act( home, graph );
-                        graph.Close();
-                    } );
+                    // The graph is opened and closed the given number of times, and act runs on the last.
+                    for( int n = 1; n <= opens; n++ )
+                        Ui.OnDialog( () => Ui.Get<Button>( form, "buttonHistoryGraph" ).PerformClick(), graph =>
+                        {
+                            if( n == opens )
+                                act( home, graph );
+                            graph.Close();
+                        } );
                 }
             }
         }
