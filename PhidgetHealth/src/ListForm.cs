@@ -279,12 +279,12 @@ namespace PhidgetHealth
         // ヒストリをインポートする
         //
         // [引数]
-        // firstPath, fullpath: インポートするディレクトリのファイルパス
+        // firstPath, secondPath: インポートするディレクトリのファイルパス
         //
         // [戻り値]
         // なし
         //====================================================================
-        void Import( string firstPath, string fullPath )
+        void Import( string firstPath, string secondPath )
         {
             //--------------------------------
             // 一番目のファイルのパースを行う
@@ -329,7 +329,7 @@ namespace PhidgetHealth
             //--------------------------------
             // The first file's rows give the dates, so its reader stays open beside the second.
             StreamReader firstReader = reader;
-            reader = new StreamReader( fullPath );
+            reader = new StreamReader( secondPath );
             reader.ReadLine();
             line = reader.ReadLine();
             line = reader.ReadLine();
@@ -341,12 +341,12 @@ namespace PhidgetHealth
             //--------------------------------
             // 並びを設定
             //--------------------------------
-            string[] seconedStrs = line.Split( ',' );
+            string[] secondStrs = line.Split( ',' );
             int indicateIndex2 = -1; // 表示値
 
-            for( int n=0; n<seconedStrs.Length; n++ )
+            for( int n=0; n<secondStrs.Length; n++ )
             {
-                switch( seconedStrs[n] )
+                switch( secondStrs[n] )
                 {
                 case "表示値":
                     indicateIndex2 = n;
