@@ -18,7 +18,7 @@ namespace PhidgetHealth
 	public partial class HistoryPhotoForm : System.Windows.Forms.Form
 	{
 		//定数
-		private const string DEFAULT_PHOTO_EXTENTION = "(jpg|png|gif|bmp)$";
+		private const string DEFAULT_PHOTO_EXTENSION = "(jpg|png|gif|bmp)$";
 		private const int	 DEFAULT_PHOTO_WIDTH     = 100;
 		private const int	 DEFAULT_PHOTO_COUNT     = 3;
 
@@ -549,7 +549,7 @@ namespace PhidgetHealth
 			Bitmap bitmap = null;
 			if(File.Exists(file))
 			{
-				Regex r = new Regex(HistoryPhotoForm.DEFAULT_PHOTO_EXTENTION, RegexOptions.IgnoreCase);
+				Regex r = new Regex(HistoryPhotoForm.DEFAULT_PHOTO_EXTENSION, RegexOptions.IgnoreCase);
 				Match m = r.Match(file);
 				if(m.Success)
 				{
