@@ -523,8 +523,7 @@ namespace PhidgetHealth
 
 				if(timeSpan >= 0 && timeSpan <= tempSpan.Ticks)
 				{
-					// 864000000000 is the number of ticks in one day.
-					int days = (int)(timeSpan/864000000000);
+					int days = (int)(timeSpan/TimeSpan.TicksPerDay);
 					// At most DEFAULT_PHOTO_COUNT photos are kept per day, and Add refuses the
 					// rest.
 					if(!this.visiblePhotoHolder.Contains(days))
@@ -664,7 +663,7 @@ namespace PhidgetHealth
 
 					if(timeSpan >= 0 && timeSpan <= tempSpan.Ticks)
 					{
-						int days = (int)(timeSpan/864000000000);
+						int days = (int)(timeSpan/TimeSpan.TicksPerDay);
 
 						// Only the first reading found for a day is kept.
 						if(!this.visibleWeightHolder.Contains(days))
