@@ -605,7 +605,7 @@ namespace PhidgetHealth
 					currentDate = dateTimePickerStart.Value.AddDays(-day);
 
 				if(day < lines.Length)
-					lines[day] = string.Format("{0},{1}", currentDate.ToShortDateString(), (double)visibleWeightHolder[day]);
+					lines[day] = string.Format("{0},{1}", currentDate.ToShortDateString(), visibleWeightHolder[day]);
 			}
 
 			return lines;

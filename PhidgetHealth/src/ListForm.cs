@@ -414,7 +414,7 @@ namespace PhidgetHealth
         //====================================================================
         void AddList( string date, double weight )
         {
-            String[] strs ={ date.ToString(), weight.ToString() };
+            String[] strs ={ date, weight.ToString() };
             listViewHistory.Items.Add( new ListViewItem( strs ) );
         }
     #endregion

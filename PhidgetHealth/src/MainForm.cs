@@ -1267,7 +1267,7 @@ namespace PhidgetHealth
 				if( currentId == "0" )
 					textBoxId.Text = "No Card";
 				else
-					textBoxId.Text = currentId.ToString();
+					textBoxId.Text = currentId;
 			}
 			textBoxId.Update();
 		}
@@ -1279,7 +1279,7 @@ namespace PhidgetHealth
         //====================================================================
         private void buttonRegister_Click( object sender, EventArgs e )
 		{
-            string idStr = currentId.ToString();
+            string idStr = currentId;
             bool exist = false;
 
             // 二重登録の確認
@@ -1359,7 +1359,7 @@ namespace PhidgetHealth
                 else
                     userHolder.Add( id, user );
 
-                listViewId.SelectedItems[0].SubItems[1].Text = user.name.ToString();
+                listViewId.SelectedItems[0].SubItems[1].Text = user.name;
                 // The old name's entry is replaced, or the name added for a new user.
                 int index = comboBoxUser.Items.IndexOf( oldName );
                 if( index < 0 )
@@ -1420,7 +1420,7 @@ namespace PhidgetHealth
                 // never reset earlier ones.
                 if( id == "0" )
                     item.ForeColor = Color.Black;
-                else if( item.SubItems[0].Text == id.ToString() )
+                else if( item.SubItems[0].Text == id )
                     item.ForeColor = Color.Red;
             }
         }
@@ -1751,12 +1751,12 @@ namespace PhidgetHealth
                     // 一つ目の場合は、一つ目を更新
                     if( ( listViewId.Items.Count == 1 ) && ( listViewId.Items[0].SubItems[0].Text == "" ) )
                     {
-                        string[] strs = { user.id.ToString(), "" };
+                        string[] strs = { user.id, "" };
                         listViewId.Items[0] = new ListViewItem( strs );
                     }
                     else
                     {
-                        string[] strs = { user.id.ToString(), user.name.ToString() };
+                        string[] strs = { user.id, user.name };
                         listViewId.Items.Add( new ListViewItem( strs ) );
                     }
 
