@@ -1301,16 +1301,15 @@ namespace PhidgetHealth
 			}
 			else
 			{
-                string id = idStr;
 				string m = @"IDを登録しました．";
 				PrintMessage( m );
 				PrintStatus( m );
 
                 // A new user gets an empty name, height 0 and Man until edited by double-click.
-                if( !userHolder.ContainsKey( id ) )
+                if( !userHolder.ContainsKey( idStr ) )
                 {
-                    User user = new User( id, "", 0, User.Sexes.Man );
-                    userHolder.Add( id, user );
+                    User user = new User( idStr, "", 0, User.Sexes.Man );
+                    userHolder.Add( idStr, user );
                 }
 
                 // リストの更新
@@ -1511,7 +1510,7 @@ namespace PhidgetHealth
 
             if( !disposing )
             {
-				string m = string.Format( "PhidgetServerから切断しました" );
+				string m = "PhidgetServerから切断しました";
                 PrintStatus( m );
                 PrintMessage( m );
                 tabControl.SelectedTab = tabPageSetting;
