@@ -1689,7 +1689,7 @@ namespace PhidgetHealth
                 foreach( User user in userHolder.Values )
 				{
                     // Each line is ID, name, height and sex as an int, separated by tabs.
-                    string line = string.Format( @"{1}{0}{2}{0}{3}{0}{4}", "\t", user.id, user.name, user.height, (int)user.sex );
+                    string line = string.Format( @"{1}{0}{2}{0}{3}{0}{4}", DELIMITER, user.id, user.name, user.height, (int)user.sex );
 
 					// tabで区切る
                     writer.WriteLine( line );
@@ -1732,7 +1732,7 @@ namespace PhidgetHealth
 						break;
 
 					// tabで区切るので、tabで分解
-                    string[] units = line.Split( "\t".ToCharArray() );
+                    string[] units = line.Split( DELIMITER.ToCharArray() );
 					// Lines with fewer than four fields, bad numbers or an ID already loaded are
 					// skipped, and the rest of the file still loads.
 					double height;
@@ -1804,7 +1804,7 @@ namespace PhidgetHealth
                     double weight = user.Get( date );
 
 					// tabで区切る
-                    string line = string.Format( @"{1}{0}{2}", "\t", date.ToString(), weight.ToString() );
+                    string line = string.Format( @"{1}{0}{2}", DELIMITER, date.ToString(), weight.ToString() );
                     writer.WriteLine( line );
                 }
             }
@@ -1864,7 +1864,7 @@ namespace PhidgetHealth
                         break;
 
                     // テキストで区切るので分解
-                    string[] units = line.Split( "\t".ToCharArray() );
+                    string[] units = line.Split( DELIMITER.ToCharArray() );
                     DateTime date;
                     double weight;
                     if( units.Length < 2 || !DateTime.TryParse( units[0], out date ) || !Double.TryParse( units[1], out weight ) )
