@@ -811,7 +811,7 @@ namespace PhidgetHealth
             this.buttonHistoryGraph.Size = new System.Drawing.Size( 56, 23 );
             this.buttonHistoryGraph.TabIndex = 7;
             this.buttonHistoryGraph.Text = "グラフ";
-            this.buttonHistoryGraph.Click += new System.EventHandler( this.buttonHistoryView_Click );
+            this.buttonHistoryGraph.Click += new System.EventHandler( this.buttonHistoryGraph_Click );
             // 
             // buttonHistoryList
             // 
@@ -1570,7 +1570,7 @@ namespace PhidgetHealth
         //
 		// [引数]
         //====================================================================
-        private void buttonHistoryView_Click( object sender, System.EventArgs e )
+        private void buttonHistoryGraph_Click( object sender, System.EventArgs e )
 		{
             if( !userHolder.ContainsKey( currentId ) )
                 return;
