@@ -48,7 +48,7 @@ namespace PhidgetHealth
         // タブ
         private System.Windows.Forms.TextBox       textBoxId;
         private System.Windows.Forms.Label         labelId;
-        private System.Windows.Forms.Label         labelRegistedId;
+        private System.Windows.Forms.Label         labelRegisteredId;
         private System.Windows.Forms.Button        buttonRegister;
         private System.Windows.Forms.TabControl tabControl;
         private System.Windows.Forms.TabPage tabPageId;
@@ -672,7 +672,7 @@ namespace PhidgetHealth
             System.Resources.ResourceManager resources = new System.Resources.ResourceManager( typeof( MainForm ) );
             this.textBoxId = new System.Windows.Forms.TextBox();
             this.labelId = new System.Windows.Forms.Label();
-            this.labelRegistedId = new System.Windows.Forms.Label();
+            this.labelRegisteredId = new System.Windows.Forms.Label();
             this.buttonRegister = new System.Windows.Forms.Button();
             this.tabControl = new System.Windows.Forms.TabControl();
             this.tabPageWeight = new System.Windows.Forms.TabPage();
@@ -749,13 +749,13 @@ namespace PhidgetHealth
             this.labelId.TabIndex = 9;
             this.labelId.Text = "ユーザID:";
             // 
-            // labelRegistedId
+            // labelRegisteredId
             // 
-            this.labelRegistedId.Location = new System.Drawing.Point( 8, 48 );
-            this.labelRegistedId.Name = "labelRegistedId";
-            this.labelRegistedId.Size = new System.Drawing.Size( 48, 16 );
-            this.labelRegistedId.TabIndex = 11;
-            this.labelRegistedId.Text = "登録ID";
+            this.labelRegisteredId.Location = new System.Drawing.Point( 8, 48 );
+            this.labelRegisteredId.Name = "labelRegisteredId";
+            this.labelRegisteredId.Size = new System.Drawing.Size( 48, 16 );
+            this.labelRegisteredId.TabIndex = 11;
+            this.labelRegisteredId.Text = "登録ID";
             // 
             // buttonRegister
             // 
@@ -880,7 +880,7 @@ namespace PhidgetHealth
             this.tabPageId.Controls.Add( this.textBoxId );
             this.tabPageId.Controls.Add( this.labelId );
             this.tabPageId.Controls.Add( this.buttonRegister );
-            this.tabPageId.Controls.Add( this.labelRegistedId );
+            this.tabPageId.Controls.Add( this.labelRegisteredId );
             this.tabPageId.Location = new System.Drawing.Point( 4, 21 );
             this.tabPageId.Name = "tabPageId";
             this.tabPageId.Size = new System.Drawing.Size( 288, 175 );
